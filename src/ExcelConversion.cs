@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LANTATEC;
-using LANTATEC.DebugLogBase;
 using Microsoft.Office.Interop.Excel;
 using System.IO;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using LANTATEC.DebugLogBase;
 using System.Xml.Serialization;
 
 /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using LANTATEC;
-using LANTATEC.DebugLogBase;
 using Microsoft.Office.Interop.Word;
 using DocumentFormat.OpenXml.Packaging;
 using System.IO;
@@ -150,7 +149,7 @@ public class WordConversion
                 }
             }
 
-            if (paramCustom.Contains("NoBitmapMissingFonts"))
+            if (paramCustom.Contains("NOBITMAPMISSINGFONTS"))
                 paramBitmapMissingFonts = false;
 
 			// Now export the document to pdf format
