@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using DocumentFormat.OpenXml.Packaging;
 using LANTATEC;
 using Microsoft.Office.Interop.Excel;
 using Microsoft.Office.Interop.Word;
 using Xunit;
 using PP = Microsoft.Office.Interop.PowerPoint;
 using Publisher = Microsoft.Office.Interop.Publisher;
+using W = DocumentFormat.OpenXml.Wordprocessing;
 
 public class OfficeConversionTests
 {
@@ -51,6 +53,36 @@ public class OfficeConversionTests
         Assert.Contains("wdExportFromTo 2-3", written);
         Assert.Contains("UseISO19005_1=True", written);
         Assert.Contains("BitmapMissingFonts=False", written);
+    }
+
+    static void ConvertWithFontList(string source, string missingFontsFile)
+    {
+        Exported(() => new WordConversion().ConvertDocument(source, source + ".pdf", WdExportFormat.wdExportFormatPDF,
+            WdExportOptimizeFor.wdExportOptimizeForOnScreen, WdExportRange.wdExportAllDocument, 1, 999999, WdExportItem.wdExportDocumentContent,
+            false, WdExportCreateBookmarks.wdExportCreateWordBookmarks, false, false, true, missingFontsFile, " ", false, noCustom), source + ".pdf");
+    }
+
+    [Fact]
+    public void WordListsTheSubstitutedFontsOfAPackageOnly()
+    {
+        string source = Path.Combine(TestFiles.NewFolder(), "fonts.docx");
+        using (WordprocessingDocument document = WordprocessingDocument.Create(source, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
+        {
+            MainDocumentPart main = document.AddMainDocumentPart();
+            main.Document = new W.Document(new W.Body(new W.Paragraph(
+                new W.Run(new W.RunProperties(new W.RunFonts { Ascii = "Fancy Serif" }), new W.Text("fancy")),
+                new W.Run(new W.RunProperties(new W.RunFonts { Ascii = "Plain Sans" }), new W.Text("plain")))));
+            main.AddNewPart<FontTablePart>().Fonts = new W.Fonts(
+                new W.Font(new W.AltName { Val = "Times New Roman" }) { Name = "Fancy Serif" },
+                new W.Font { Name = "Plain Sans" });
+        }
+        string missingFonts = source + ".fonts";
+        ConvertWithFontList(source, missingFonts);
+        Assert.Equal(new[] { "Fancy Serif\tTimes New Roman" }, File.ReadAllLines(missingFonts));
+
+        string text = TestFiles.Write("three.txt", "one\ftwo\fthree");
+        ConvertWithFontList(text, text + ".fonts");
+        Assert.False(File.Exists(text + ".fonts"));
     }
 
     [Fact]

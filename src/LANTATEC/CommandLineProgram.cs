@@ -227,6 +227,7 @@ namespace LANTATEC
 									{
 										format = Word.WdExportFormat.wdExportFormatXPS;
                                         ppFormat = PP.PpFixedFormatType.ppFixedFormatTypeXPS;
+                                        pubFormat = Publisher.PbFixedFormatType.pbFixedFormatTypeXPS;
 										isPDFA = false;
 									}
 									else if (parameter == "PDF")

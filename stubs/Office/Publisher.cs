@@ -4,7 +4,7 @@ using Microsoft.Office.Core;
 
 namespace Microsoft.Office.Interop.Publisher
 {
-    public enum PbFixedFormatType { pbFixedFormatTypePDF }
+    public enum PbFixedFormatType { pbFixedFormatTypePDF, pbFixedFormatTypeXPS }
 
     public enum PbFixedFormatIntent { pbIntentStandard, pbIntentPrinting }
 
