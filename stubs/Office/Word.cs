@@ -124,7 +124,7 @@ namespace Microsoft.Office.Interop.Word
             new XAttribute(XNamespace.Xmlns + "pkg", pkg.NamespaceName),
             parts.Select(part => new XElement(pkg + "part",
                 new XAttribute(pkg + "name", part.Uri), new XAttribute(pkg + "contentType", part.ContentType),
-                new XElement(pkg + "xmlData", XElement.Load(part.GetStream())))).ToList()).ToString());
+                new XElement(pkg + "xmlData", XElement.Load(part.GetStream()))))).ToString());
 
         public void Activate()
         {
