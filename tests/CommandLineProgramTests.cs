@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using LANTATEC;
 using Xunit;
@@ -38,6 +39,18 @@ public class CommandLineProgramTests
         string target = Path.Combine(TestFiles.NewFolder(), "out");
         Assert.Equal(202, CommandLineProgram.Main(new[] { source, "-p", target, "-1", TestFiles.NewFolder(), "-L", "key" }));
         Assert.True(Directory.Exists(target));
+
+        // As the program itself, whose helper library logs every argument to standard error: the
+        // -P password is not among them.
+        ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + typeof(CommandLineProgram).Assembly.Location + "\" \"" + source + "\" -P secret");
+        start.UseShellExecute = false;
+        start.RedirectStandardError = true;
+        Process program = Process.Start(start);
+        string log = program.StandardError.ReadToEnd();
+        program.WaitForExit();
+        Assert.Equal(202, program.ExitCode);
+        Assert.Contains("Arg = -P", log);
+        Assert.DoesNotContain("secret", log);
     }
 
     [Fact]

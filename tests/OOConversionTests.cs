@@ -15,8 +15,6 @@ public class OOConversionTests
         TerminationTimer watch = new TerminationTimer();
         watch.isOpenOffice = true;
         watch.Init();
-        // Its finalizer would end whatever process a later test's timer tracks.
-        System.GC.SuppressFinalize(watch);
         string target = source + ".pdf";
         new OOConversion().ConvertDocument(source, target, pdfA, pageRange, from, to, false, false, documentPaperSize, new List<string>());
         return File.ReadAllText(target, Encoding.GetEncoding("ISO-8859-1"));
@@ -63,9 +61,13 @@ public class OOConversionTests
         Process.Start("chmod", "+x " + program).WaitForExit();
         Process sleeper = Process.Start(program, "60");
 
+        TerminationTimer earlier = new TerminationTimer();
         TerminationTimer watch = new TerminationTimer();
         watch.Init();
         TerminationTimer.SetProcess(name);
+        // The timer of an earlier conversion, ticking or finalized, leaves this one's process alone.
+        earlier.Kill();
+        Assert.False(sleeper.HasExited);
         watch.Run(10);
         for (int i = 0; i < 150 && !watch.killed; i++)
             Thread.Sleep(100);

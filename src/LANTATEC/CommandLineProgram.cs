@@ -44,10 +44,11 @@ namespace LANTATEC
 			try
 			{
 
+                string[] shownArgs = hidePassword(args);
                 for (int i = 0; i < args.Length; i++)
                 {
-                    // Every raw argument is logged before validation, including the -P password.
-                    LorlaNiaLib.LogToDebugWindow("Arg = " + args[i], 0);
+                    // Every raw argument is logged before validation, the -P password as stars.
+                    LorlaNiaLib.LogToDebugWindow("Arg = " + shownArgs[i], 0);
                 }
 
                 if (args.Length < 1) 
@@ -397,7 +398,7 @@ namespace LANTATEC
 							case 'C':
 							{
 
-                                    string parameter = getParameter(arg).ToUpper();
+                                    string parameter = getParameter(arg).ToUpperInvariant();
                                     customExcel.Add(parameter);
                                 break;
                             }
@@ -519,9 +520,8 @@ namespace LANTATEC
                             return ret;
                         }
 
-                        // The -F value replaces the real extension for type detection. It is also
-                        // the length stripped from the source name at 530, so an -F value longer
-                        // than the name would make that Substring throw.
+                        // The -F value replaces the real extension for type detection only; the
+                        // real extension is what is stripped from the source name below.
                         string fileExt = (text.Length == 0) ? sourceInfo.Extension : text;
                         string upperExt = fileExt.ToUpperInvariant();
                         bool isWord = (upperExt.IndexOf("DOC") != -1) || (upperExt.IndexOf("DOT") != -1) || (upperExt.IndexOf("RTF") != -1)
@@ -576,9 +576,9 @@ namespace LANTATEC
 						{
 							string fileName = sourceInfo.Name;
 
-							if (fileExt.Length > 0)
+							if (sourceInfo.Extension.Length > 0)
 							{
-								fileName = fileName.Substring(0, fileName.Length - fileExt.Length);
+								fileName = fileName.Substring(0, fileName.Length - sourceInfo.Extension.Length);
 							}
 							newFile = fileName;
 							if (!isXMLOrMPP)
@@ -826,7 +826,7 @@ namespace LANTATEC
 					// line.
 					argList += "\"" + args[i] + "\" ";
 				}
-                LorlaNiaLib.LogToDebugWindow("Arguments for LorlaNia2010: " + argList, 0);
+                LorlaNiaLib.LogToDebugWindow("Arguments for LorlaNia2010: \"" + string.Join("\" \"", hidePassword(args)) + "\" ", 0);
 				ProcessStartInfo psi = new ProcessStartInfo(targetDir, argList);
 				psi.UseShellExecute = false;
 				psi.CreateNoWindow = true;
@@ -869,6 +869,28 @@ namespace LANTATEC
                 throw new ProcessException("Could not launch LorlaNia2010.exe.");
             }
 
+		}
+
+		/// <summary>
+		/// The arguments as the debug log shows them: the -P password, joined to it or in the tokens
+		/// after it, becomes stars.
+		/// </summary>
+		static string[] hidePassword(string[] args)
+		{
+			string[] shown = (string[])args.Clone();
+			bool isPassword = false;
+			for (int i = 0; i < shown.Length; i++)
+			{
+				if (shown[i].Length > 0 && shown[i][0] == '-')
+				{
+					isPassword = shown[i].StartsWith("-P", StringComparison.Ordinal);
+				}
+				if (isPassword && shown[i] != "-P")
+				{
+					shown[i] = "***";
+				}
+			}
+			return shown;
 		}
 
 		static void  showCmdError(string option)

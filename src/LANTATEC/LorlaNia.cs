@@ -66,10 +66,14 @@ namespace LANTATEC
   public class TerminationTimer
   {
     /// <summary>
-    /// Shared by all instances: each constructor replaces it, and a null table makes Kill do
-    /// nothing.
+    /// Shared by all instances: each constructor replaces it, and a null table, or one that is not
+    /// the instance's own, makes Kill do nothing.
     /// </summary>
     static Hashtable processes;
+    /// <summary> The table this instance's constructor made. </summary>
+    Hashtable table;
+    /// <summary> Held so that the timer is not collected while it runs; Kill stops it. </summary>
+    Timer timer;
 
     /// <summary>
     /// The timer fires at once with due time 0, so the first call only sets enabled; the next call,
@@ -115,6 +119,7 @@ namespace LANTATEC
     {
       // Replaces the static table, so only one timer is meant to be active at a time.
       processes = new Hashtable();
+      table = processes;
       killed = false;
       pid = -1;
     }
@@ -179,7 +184,10 @@ namespace LANTATEC
     {
       try
       {
-      if (processes == null)
+      if (timer != null)
+        timer.Dispose();
+      // A newer instance's process is not this instance's to kill.
+      if (processes != table)
         return;
 
       // pid <= 0 means no unambiguous process was found.
@@ -193,6 +201,7 @@ namespace LANTATEC
           p.WaitForExit(5000);
           killed = true;
         }
+        p.Dispose();
       }
       // Set to null so later calls, including the finalizer's, kill nothing again.
       processes = null;
@@ -200,6 +209,8 @@ namespace LANTATEC
       catch (Exception e)
       {
         LorlaNiaLib.LogToDebugWindow("Kill failed: " + e.Message, 0);
+        // The process has gone, so later calls must not kill another one that takes its id.
+        processes = null;
       }
     }
 
@@ -297,7 +308,7 @@ namespace LANTATEC
       // Minimum value is 10 seconds.
       int ms = Math.Max(timeout, 10) * 1000;
       // Create an auto-resetting timer.
-      new Timer(TimeoutCallback,
+      timer = new Timer(TimeoutCallback,
                        null, // no state info.
                        0,    // start counting now.
                        ms);  // timeout in ms.
