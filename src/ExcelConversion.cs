@@ -64,7 +64,7 @@ public class ExcelConversion
 
         oExcel.Visible = paramVisible;
         oExcel.DisplayAlerts = false;
-        oExcel.AutomationSecurity = Microsoft.Office.Core.MsoAutomationSecurity.msoAutomationSecurityByUI;
+        oExcel.AutomationSecurity = Microsoft.Office.Core.MsoAutomationSecurity.msoAutomationSecurityForceDisable;
         oExcel.DisplayAlerts = false;
 
         object oType = XlFixedFormatQuality.xlQualityStandard;
@@ -179,6 +179,11 @@ public class ExcelConversion
                         if (oChart == null)
                         {
                             continue;
+                        }
+                        // A visible chart sheet is never empty.
+                        if (-1 == (int)oChart.Visible)
+                        {
+                            bAllEmptyWorkbook = false;
                         }
                     }
                     if (test is Worksheet)

@@ -59,7 +59,7 @@ public class VisioConversion
     int pageFrom = 0;
     int pageTo = 0;
     bool printOutputToFile = false;
-    bool openAfterExport = true;
+    bool openAfterExport = false;
     object oMissing = System.Reflection.Missing.Value;
 
     try

@@ -68,7 +68,7 @@ public class WordConversion
         oWord.Visible = paramVisible;
 
         oWord.DisplayAlerts = WdAlertLevel.wdAlertsNone;
-        oWord.AutomationSecurity = Microsoft.Office.Core.MsoAutomationSecurity.msoAutomationSecurityByUI;
+        oWord.AutomationSecurity = Microsoft.Office.Core.MsoAutomationSecurity.msoAutomationSecurityForceDisable;
 
         if (oWord.Options.UpdateFieldsWithTrackedChangesAtPrint)
         {

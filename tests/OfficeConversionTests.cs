@@ -92,6 +92,11 @@ public class OfficeConversionTests
         string target = Path.Combine(Path.GetDirectoryName(source), "book");
         Exported(() => new ExcelConversion().ConvertDocument(source, target, ".pdf", XlFixedFormatType.xlTypePDF,
             false, false, false, " ", false, noCustom), Path.Combine(target, "0001_book"));
+
+        // Whole, a workbook of chart sheets alone is not empty.
+        string charts = TestFiles.Write("charts.xlc", "chart");
+        Exported(() => new ExcelConversion().ConvertDocument(charts, charts + ".pdf", ".pdf", XlFixedFormatType.xlTypePDF,
+            false, true, false, " ", false, noCustom), charts + ".pdf");
     }
 
     [Fact]
@@ -107,8 +112,9 @@ public class OfficeConversionTests
     public void VisioExportsTheDrawing()
     {
         string source = TestFiles.Write("drawing.vsd", "drawing");
-        Assert.Contains(source, Exported(() => new VisioConversion().ConvertDocument(source, source + ".pdf", false, false, true),
-            source + ".pdf"));
+        string written = Exported(() => new VisioConversion().ConvertDocument(source, source + ".pdf", false, false, true), source + ".pdf");
+        Assert.Contains(source, written);
+        Assert.Contains("OpenAfterExport=False", written);
     }
 
     [Fact]

@@ -7,7 +7,7 @@ namespace Microsoft.Office.Core
 {
     public enum MsoTriState { msoTrue = -1, msoFalse = 0 }
 
-    public enum MsoAutomationSecurity { msoAutomationSecurityByUI }
+    public enum MsoAutomationSecurity { msoAutomationSecurityForceDisable }
 
     /// <summary>
     /// Opening and exporting as the application stand-ins do it.

@@ -55,7 +55,8 @@ namespace Microsoft.Office.Interop.Excel
     }
 
     /// <summary>
-    /// A workbook holds one visible worksheet named after the file.
+    /// A workbook holds one visible worksheet named after the file; a chart file (.xlc) holds one
+    /// visible chart sheet instead.
     /// </summary>
     public class Workbook
     {
@@ -64,7 +65,7 @@ namespace Microsoft.Office.Interop.Excel
         internal Workbook(string path)
         {
             this.path = path;
-            Sheets = new Sheets(new Worksheet(path));
+            Sheets = new Sheets(Path.GetExtension(path) == ".xlc" ? (object)new Chart(path) : new Worksheet(path));
         }
 
         public Sheets Sheets { get; }

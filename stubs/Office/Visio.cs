@@ -61,7 +61,7 @@ namespace Microsoft.Office.Interop.Visio
             VisPrintOutRange printOutRange, int pageFrom, int pageTo, bool printOutputToFile, bool openAfterExport,
             bool includeDocProperties, bool docStructureTags, bool useISO19005_1, object fixedFormatExtClass)
         {
-            StandIn.Export(targetFilePath, path, $"{fixedFormat}, {intent}, {printOutRange}, IncludeDocProperties={includeDocProperties}, " +
+            StandIn.Export(targetFilePath, path, $"{fixedFormat}, {intent}, {printOutRange}, OpenAfterExport={openAfterExport}, IncludeDocProperties={includeDocProperties}, " +
                 $"DocStructureTags={docStructureTags}, UseISO19005_1={useISO19005_1}");
         }
 
