@@ -138,9 +138,9 @@ namespace LANTATEC
 
                     // This is only an initial value. It is reassigned for each entry in files
                     // before use.
-                    string sourFile = args[0];
+                    string sourceFile = args[0];
 
-					string targetDoc = sourFile;
+					string targetDoc = sourceFile;
 					string targetDir = "";
 					string targetName = "";
 					string licensePath1 = "";
@@ -149,7 +149,7 @@ namespace LANTATEC
 					string licensePath4 = "";
 					string licensePath5 = "";
 					string sessionKey = "";
-					string cachePath = "";
+					string missingFontsFilePath = "";
 
 
 					int noGui = 0;
@@ -172,7 +172,7 @@ namespace LANTATEC
                     bool structureTags = false;
                     bool bitmapMissingFonts = false;
                     bool overwrite = false;
-                    string text = "";
+                    string forcedExtension = "";
 
                     PP.PpFixedFormatType ppFormat = PP.PpFixedFormatType.ppFixedFormatTypePDF;
                     PP.PpFixedFormatIntent ppStream = PP.PpFixedFormatIntent.ppFixedFormatIntentScreen;
@@ -194,7 +194,7 @@ namespace LANTATEC
 
                     bool doNotHideOffice = false;
 
-                    List<string> customExcel = new List<string>();
+                    List<string> customSettings = new List<string>();
 
 					// Each entry is one option with its value already joined. Any unknown letter,
 					// or a token not starting with '-', prints usage and returns 100. A bad or
@@ -399,12 +399,12 @@ namespace LANTATEC
 							{
 
                                     string parameter = getParameter(arg).ToUpperInvariant();
-                                    customExcel.Add(parameter);
+                                    customSettings.Add(parameter);
                                 break;
                             }
                             case 'M':
                                 {
-                                    cachePath = getParameter(arg);
+                                    missingFontsFilePath = getParameter(arg);
                                     break;
                                 }
                             case 'T':
@@ -426,7 +426,7 @@ namespace LANTATEC
 
                             case 'F':
                                 {
-                                    text = getParameter(arg);
+                                    forcedExtension = getParameter(arg);
                                     break;
                                 }
                             case '0':
@@ -455,7 +455,7 @@ namespace LANTATEC
 
 					// Add custom settings
 
-					if (customExcel.Contains("DONOTHIDEOFFICE"))
+					if (customSettings.Contains("DONOTHIDEOFFICE"))
 					{
 						doNotHideOffice = true;
 					}
@@ -477,10 +477,10 @@ namespace LANTATEC
 						Directory.CreateDirectory(targetDir);
 					}
 
-					string ends = ".pdf";
+					string extension = ".pdf";
 					if (format == Word.WdExportFormat.wdExportFormatXPS)
 					{
-						ends = ".xps";
+						extension = ".xps";
 					}
 					string parentPath = targetDir;
 					string newFile = targetName;
@@ -501,10 +501,10 @@ namespace LANTATEC
 					// A source that cannot be opened for reading stops the whole batch with 201,
 					// and files converted before it stay converted. The open is only a probe and
 					// is closed at once.
-					foreach(string sour in files) 
+					foreach(string source in files) 
 					{
-						sourFile = (string) sour;
-                        FileInfo sourceInfo = new FileInfo(sourFile);
+						sourceFile = source;
+                        FileInfo sourceInfo = new FileInfo(sourceFile);
                         try
                         {
                             sourceInfo.OpenRead().Close();
@@ -522,7 +522,7 @@ namespace LANTATEC
 
                         // The -F value replaces the real extension for type detection only; the
                         // real extension is what is stripped from the source name below.
-                        string fileExt = (text.Length == 0) ? sourceInfo.Extension : text;
+                        string fileExt = (forcedExtension.Length == 0) ? sourceInfo.Extension : forcedExtension;
                         string upperExt = fileExt.ToUpperInvariant();
                         bool isWord = (upperExt.IndexOf("DOC") != -1) || (upperExt.IndexOf("DOT") != -1) || (upperExt.IndexOf("RTF") != -1)
                             || (upperExt.IndexOf("TXT") != -1) || (upperExt.IndexOf("XML") != -1) || (upperExt.IndexOf("VCF") != -1)
@@ -565,7 +565,7 @@ namespace LANTATEC
 						// Excel output produced without -B gets no ".pdf"/".xps" suffix. In that
 						// case an existing target is deleted as a file or as a whole directory
 						// tree when overwriting, and indexFile leaves the extension alone.
-						bool isXMLOrMPP = isExcel && !useExcelLayout;
+						bool isSheetFolder = isExcel && !useExcelLayout;
 
 						if (targetDir.Length == 0)
 						{
@@ -581,9 +581,9 @@ namespace LANTATEC
 								fileName = fileName.Substring(0, fileName.Length - sourceInfo.Extension.Length);
 							}
 							newFile = fileName;
-							if (!isXMLOrMPP)
+							if (!isSheetFolder)
 							{
-								newFile += ends;
+								newFile += extension;
 							}
 						}
 
@@ -592,20 +592,20 @@ namespace LANTATEC
 						targetDoc = parentPath + "\\" + newFile;
 						//Avoid filename with no extension when user ask to overwrite, Office doesn't like it
 						FileInfo targetInfo = new FileInfo(targetDoc);
-						if (!isXMLOrMPP && targetInfo.Extension.Length == 0)
+						if (!isSheetFolder && targetInfo.Extension.Length == 0)
 						{
-							targetDoc += ends;
+							targetDoc += extension;
 						}
 						// Without -w the target is moved to a free indexed name. With -w, an
 						// existing directory at a non-Excel target aborts the run, and the generic
 						// handler returns 401.
 						if (!overwrite)
 						{
-						targetDoc = indexFile(targetDoc, isXMLOrMPP);
+						targetDoc = indexFile(targetDoc, isSheetFolder);
 						}
 						else
 						{
-							if(isXMLOrMPP)
+							if(isSheetFolder)
 							{	
 								if (File.Exists(targetDoc))
 								{
@@ -634,8 +634,8 @@ namespace LANTATEC
 							if (isWord && !ooo)
 							{
 								WordConversion w = new WordConversion();
-								ret = w.ConvertDocument(sourFile, targetDoc, format, optimizeFor, range, from, to, item, includeDocProps,
-                                    bookmarks, structureTags, bitmapMissingFonts, isPDFA, cachePath, password, doNotHideOffice, customExcel);
+								ret = w.ConvertDocument(sourceFile, targetDoc, format, optimizeFor, range, from, to, item, includeDocProps,
+                                    bookmarks, structureTags, bitmapMissingFonts, isPDFA, missingFontsFilePath, password, doNotHideOffice, customSettings);
 							}
 							else
 							{
@@ -649,7 +649,7 @@ namespace LANTATEC
 										excelFormat = Excel.XlFixedFormatType.xlTypeXPS;
 									}
                                     
-									excel.ConvertDocument(sourFile, targetDoc, ends, excelFormat, includeDocProps, useExcelLayout, isA4, password, doNotHideOffice, customExcel);
+									excel.ConvertDocument(sourceFile, targetDoc, extension, excelFormat, includeDocProps, useExcelLayout, isA4, password, doNotHideOffice, customSettings);
 								}
 								else
 								{
@@ -657,7 +657,7 @@ namespace LANTATEC
 									{
 										PowerPointConversion pp = new PowerPointConversion();
 
-                                        pp.ConvertDocument(sourFile, targetDoc, ppFormat, ppStream, includeDocProps, structureTags, bitmapMissingFonts, isPDFA, password, doNotHideOffice, customExcel);
+                                        pp.ConvertDocument(sourceFile, targetDoc, ppFormat, ppStream, includeDocProps, structureTags, bitmapMissingFonts, isPDFA, password, doNotHideOffice, customSettings);
 									}
 									else
 									{
@@ -665,7 +665,7 @@ namespace LANTATEC
 										{
 											VisioConversion visio = new VisioConversion();
 
-                                            visio.ConvertDocument(sourFile, targetDoc, includeDocProps, structureTags, isPDFA);
+                                            visio.ConvertDocument(sourceFile, targetDoc, includeDocProps, structureTags, isPDFA);
 										}
 										else
 										{
@@ -673,14 +673,14 @@ namespace LANTATEC
 											{
 												PublisherConversion pub = new PublisherConversion();
 
-												pub.ConvertDocument(sourFile, targetDoc, pubFormat, pubStream, includeDocProps, structureTags, bitmapMissingFonts, isPDFA);
+												pub.ConvertDocument(sourceFile, targetDoc, pubFormat, pubStream, includeDocProps, structureTags, bitmapMissingFonts, isPDFA);
 											}
 											else
 											{
 												if (isProject && !ooo)
 												{
 													MSProjectConversion pro = new MSProjectConversion();
-													pro.ConvertDocument(sourFile, targetDoc, includeDocProps, structureTags);
+													pro.ConvertDocument(sourceFile, targetDoc, includeDocProps, structureTags);
 												}
 											}
 										}
@@ -706,7 +706,7 @@ namespace LANTATEC
 							try
 							{
 								OOConversion ooPDF = new OOConversion();
-								ooPDF.ConvertDocument(sourFile, targetDoc, isPDFA, pageRange, from, to, ooPrint, ooBookmarks, documentPaperSize, customExcel);
+								ooPDF.ConvertDocument(sourceFile, targetDoc, isPDFA, pageRange, from, to, ooPrint, ooBookmarks, documentPaperSize, customSettings);
 							}
 							catch (FileLoadException ee)
 							{
