@@ -154,11 +154,11 @@ namespace LANTATEC
     /// </summary>
     public static void SetProcess(string name)
     {
-      Process[] processes_by_id = System.Diagnostics.Process.GetProcessesByName(name);
+      Process[] processes_by_name = System.Diagnostics.Process.GetProcessesByName(name);
 
       bool found = false;
       //iterate to retrieve process by name    
-      foreach (Process proc in processes_by_id)
+      foreach (Process proc in processes_by_name)
       {
         // Throws if Init or the constructor has not created the table, or after a kill has set it
         // to null.
