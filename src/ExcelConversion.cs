@@ -67,8 +67,7 @@ public class ExcelConversion
         oExcel.AutomationSecurity = Microsoft.Office.Core.MsoAutomationSecurity.msoAutomationSecurityForceDisable;
         oExcel.DisplayAlerts = false;
 
-        object oType = XlFixedFormatQuality.xlQualityStandard;
-        object oMissing2 = System.Type.Missing;
+        object oQuality = XlFixedFormatQuality.xlQualityStandard;
         object oIncludeDocProps = paramInclDocProps;
         object oIgnorePrintAreas = false;
         object oOpenAfterPublish = false;
@@ -79,21 +78,20 @@ public class ExcelConversion
         {
             // Page 95-115 of the Excel 2007 Professional documentation could clarify
             // the usage of the Workbooks.open() method.
-            oWorkBook = oExcel.Workbooks._Open(sourceDocPath, oMissing2, oMissing2,
-                oMissing2, paramPassword, oMissing2, oMissing2, oMissing2,
-                oMissing2, oMissing2, oMissing2, oMissing2, oMissing2);
+            oWorkBook = oExcel.Workbooks._Open(sourceDocPath, oMissing, oMissing,
+                oMissing, paramPassword, oMissing, oMissing, oMissing,
+                oMissing, oMissing, oMissing, oMissing, oMissing);
 
             // Waits one second after opening before the workbook is used.
             System.Threading.Thread.Sleep(1000);
         }
         catch (Exception e)
         {
-            string msg2 = e.Message;
-            if (IsPasswordProtected(msg2))
+            if (IsPasswordProtected(e.Message))
             {
                 throw new PasswordProtectedException("Document is password protected.");
             }
-            else if (msg2.Contains("HRESULT: 0x80028018"))
+            else if (e.Message.Contains("HRESULT: 0x80028018"))
             {
                 LorlaNiaLib.LogToDebugWindow("Using workaround for Excel language bug.", 0);
                 wAroundBug = true;
@@ -111,9 +109,9 @@ public class ExcelConversion
                 System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
                 try
                 {
-                    oWorkBook = oExcel.Workbooks._Open(sourceDocPath, oMissing2, oMissing2,
-                        oMissing2, paramPassword, oMissing2, oMissing2, oMissing2,
-                        oMissing2, oMissing2, oMissing2, oMissing2, oMissing2);
+                    oWorkBook = oExcel.Workbooks._Open(sourceDocPath, oMissing, oMissing,
+                        oMissing, paramPassword, oMissing, oMissing, oMissing,
+                        oMissing, oMissing, oMissing, oMissing, oMissing);
                 }
                 catch (System.Runtime.InteropServices.COMException e)
                 {
@@ -146,11 +144,11 @@ public class ExcelConversion
             }
 
             // Prepare the output filename
-            String workbookn = "";
+            String exportFileName = "";
 
             if (paramExportWorkBook)
             {
-                workbookn = targetFilePath;
+                exportFileName = targetFilePath;
             }
             else
             {
@@ -181,7 +179,7 @@ public class ExcelConversion
                             continue;
                         }
                         // A visible chart sheet is never empty.
-                        if (-1 == (int)oChart.Visible)
+                        if (oChart.Visible == XlSheetVisibility.xlSheetVisible)
                         {
                             bAllEmptyWorkbook = false;
                         }
@@ -189,9 +187,8 @@ public class ExcelConversion
                     if (test is Worksheet)
                     {
                         oSheet = (Worksheet)test;
-                        // Only sheets whose Visible value is -1 are counted; hidden sheets do not
-                        // affect the empty-workbook check.
-                        if (oSheet != null && -1 == (int)oSheet.Visible)
+                        // Only visible sheets are counted; hidden sheets do not affect the empty-workbook check.
+                        if (oSheet != null && oSheet.Visible == XlSheetVisibility.xlSheetVisible)
                         {
                             // A sheet counts as non-empty if it holds shapes or CountA finds at
                             // least one non-blank cell.
@@ -215,8 +212,8 @@ public class ExcelConversion
                     throw new ProcessException("All sheets/charts in the workbook are empty.");
                 }
 
-                oWorkBook.ExportAsFixedFormat(paramType, workbookn, oType, oIncludeDocProps, oIgnorePrintAreas, 
-                                              oMissing2, oMissing2, oOpenAfterPublish, oMissing2);
+                oWorkBook.ExportAsFixedFormat(paramType, exportFileName, oQuality, oIncludeDocProps, oIgnorePrintAreas, 
+                                              oMissing, oMissing, oOpenAfterPublish, oMissing);
             }
             else
             {
@@ -231,9 +228,9 @@ public class ExcelConversion
                         {
                             throw new ProcessException("A sheet in the workbook is not valid.");
                         }
-                        if (-1 == (int)oSheet.Visible)
+                        if (oSheet.Visible == XlSheetVisibility.xlSheetVisible)
                         {
-                            rgData = (Range)oSheet.UsedRange;
+                            rgData = oSheet.UsedRange;
                             int sheetIndex = i;
 
                             bool bIsEmpty = (oExcel.WorksheetFunction.CountA(oSheet.Cells, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing, oMissing) == 0);
@@ -264,11 +261,11 @@ public class ExcelConversion
 
                                 // The four-digit index keeps the file order the same as the sheet
                                 // order, for example sheet 3 named Q1/Q2 becomes 0003_Q1_Q2.
-                                workbookn = targetFilePath + "\\" + sheetIndex.ToString("D4") + "_" + RemoveForbidden(oSheet.Name);
+                                exportFileName = targetFilePath + "\\" + sheetIndex.ToString("D4") + "_" + RemoveForbidden(oSheet.Name);
 
                                 // Now export the sheet to pdf format
-                                oSheet.ExportAsFixedFormat(paramType, workbookn, oType, oIncludeDocProps, oIgnorePrintAreas,
-                                                            oMissing2, oMissing2, oOpenAfterPublish, oMissing2);
+                                oSheet.ExportAsFixedFormat(paramType, exportFileName, oQuality, oIncludeDocProps, oIgnorePrintAreas,
+                                                            oMissing, oMissing, oOpenAfterPublish, oMissing);
 
                                 if (oSheet != null)
                                 {
@@ -285,17 +282,17 @@ public class ExcelConversion
                         {
                             throw new ProcessException("A chart in the workbook is not valid.");
                         }
-                        if (-1 == (int)oChart.Visible)
+                        if (oChart.Visible == XlSheetVisibility.xlSheetVisible)
                         {
                             oPageSetup = oChart.PageSetup;
                             oPageSetup.FitToPagesTall = 1; // 1 Seite x ? Seiten
                             oPageSetup.FitToPagesWide = 1; // ? Seiten x 1 Seite
 
-                            workbookn = targetFilePath + "\\" + i.ToString("D4") + "_" + RemoveForbidden(oChart.Name);
+                            exportFileName = targetFilePath + "\\" + i.ToString("D4") + "_" + RemoveForbidden(oChart.Name);
                             
                             // Now export the chart to pdf format
-                            oChart.ExportAsFixedFormat(paramType, workbookn, oType, oIncludeDocProps, oIgnorePrintAreas,
-                                                        oMissing2, oMissing2, oOpenAfterPublish, oMissing2);
+                            oChart.ExportAsFixedFormat(paramType, exportFileName, oQuality, oIncludeDocProps, oIgnorePrintAreas,
+                                                        oMissing, oMissing, oOpenAfterPublish, oMissing);
 
                             if (oChart != null)
                             {
@@ -307,9 +304,9 @@ public class ExcelConversion
                 }
             }
 
-            // In per-sheet mode workbookn is set only when something was exported, so an empty
+            // In per-sheet mode exportFileName is set only when something was exported, so an empty
             // value means every visible sheet and chart was skipped.
-            if (workbookn.Length == 0)
+            if (exportFileName.Length == 0)
             {
                 throw new ProcessException("All sheets/charts in the workbook are empty.");
             }
@@ -440,7 +437,6 @@ public class ExcelConversion
 
                 // Find all defined name ranges on sheet level (catch COM exceptions to be future safe)
 
-                Names names = sheet.Names;
 
                 foreach (Name name in sheet.Names)
                 {
