@@ -46,7 +46,7 @@ public class MSProjectConversion
 
     LorlaNiaLib.LogToDebugWindow(strLog, 0);
 
-    MSProject.PjDocExportType fromatID = MSProject.PjDocExportType.pjPDF;
+    MSProject.PjDocExportType formatID = MSProject.PjDocExportType.pjPDF;
     object oMissing = System.Reflection.Missing.Value;
 
     try
@@ -57,7 +57,7 @@ public class MSProjectConversion
         oMissing, oMissing, oMissing, oMissing, oMissing, MSProject.PjPoolOpen.pjPromptPool,
         oMissing, oMissing, oMissing, oMissing))
       { 
-        mspApplication.DocumentExport(targetFilePath, fromatID, includeDocProperties, paramMarkup);
+        mspApplication.DocumentExport(targetFilePath, formatID, includeDocProperties, paramMarkup);
       }
       else
       {

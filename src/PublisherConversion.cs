@@ -32,7 +32,7 @@ public class PublisherConversion
 
     // Instantiate a Publisher object.
     Publisher.ApplicationClass pubApplication = null;
-    Publisher.Document pubPresentation = null;
+    Publisher.Document pubDocument = null;
 
     // Create the new instance of the Publisher application in memory.
     string strLog = "";
@@ -73,15 +73,15 @@ public class PublisherConversion
     try
     {
       // Open the source document.
-      pubPresentation = pubApplication.Open(sourceDocPath, oReadOnly, oCopyIfNecessary, oSaveOptions);
+      pubDocument = pubApplication.Open(sourceDocPath, oReadOnly, oCopyIfNecessary, oSaveOptions);
 
-      if (pubPresentation == null)
+      if (pubDocument == null)
       {
         throw new ProcessException("The document is not valid.");
       }
 
       // Export the document to the PDF file.
-      pubPresentation.ExportAsFixedFormat(paramType, targetFilePath, paramIntent,
+      pubDocument.ExportAsFixedFormat(paramType, targetFilePath, paramIntent,
        includeDocProperties, from, to, from, to, from, to, copies, collate, printStyle, paramDocStructureTags,
        paramBitmapMissingFonts, paramUseISO19005_1, oMissing);
     }
@@ -93,14 +93,14 @@ public class PublisherConversion
     }
     finally
     {
-      if (pubPresentation != null)
+      if (pubDocument != null)
       {
         // Closed before Quit, and each COM object is released once with FinalReleaseComObject so
         // Publisher can exit.
-        pubPresentation.Close();
+        pubDocument.Close();
         // clean up
-        System.Runtime.InteropServices.Marshal.FinalReleaseComObject(pubPresentation);
-        pubPresentation = null;
+        System.Runtime.InteropServices.Marshal.FinalReleaseComObject(pubDocument);
+        pubDocument = null;
       }
 
       if (pubApplication != null)

@@ -28,7 +28,7 @@ public class VisioConversion
 
     // Instantiate a Visio object.
     Visio.ApplicationClass visioApplication = null;
-    Visio.Document visioPresentation = null;
+    Visio.Document visioDocument = null;
 
     // Create the new instance of the Visio application in memory.
     string strLog = "";
@@ -65,16 +65,16 @@ public class VisioConversion
     try
     {
       // Open the source document.
-      visioPresentation = visioApplication.Documents.OpenEx(sourceDocPath,
-        (short)((short)Visio.VisOpenSaveArgs.visOpenHidden | (short)Visio.VisOpenSaveArgs.visOpenNoWorkspace));
+      visioDocument = visioApplication.Documents.OpenEx(sourceDocPath,
+        (short)(Visio.VisOpenSaveArgs.visOpenHidden | Visio.VisOpenSaveArgs.visOpenNoWorkspace));
 
-      if (visioPresentation == null)
+      if (visioDocument == null)
       {
         throw new ProcessException("The document is not valid.");
       }
 
       // Export the document to the PDF file.
-      visioPresentation.ExportAsFixedFormat(fixedFormat, targetFilePath, docExIntent,
+      visioDocument.ExportAsFixedFormat(fixedFormat, targetFilePath, docExIntent,
        printOutRange, pageFrom, pageTo, printOutputToFile,
        openAfterExport, includeDocProperties, paramDocStructureTags,
        paramUseISO19005_1, oMissing);
@@ -86,15 +86,15 @@ public class VisioConversion
     }
     finally
     {
-      if (visioPresentation != null)
+      if (visioDocument != null)
       {
         // Answering alerts with "No" lets Close return instead of waiting on a save prompt.
         if (visioApplication != null)
           visioApplication.AlertResponse = (short)Visio.VisWinRetVals.visResponseNo; // To avoid getting stuck because a dialog like "Save changes?".
-        visioPresentation.Close();
+        visioDocument.Close();
         // clean up
-        System.Runtime.InteropServices.Marshal.FinalReleaseComObject(visioPresentation);
-        visioPresentation = null;
+        System.Runtime.InteropServices.Marshal.FinalReleaseComObject(visioDocument);
+        visioDocument = null;
       }
 
       if (visioApplication != null)
