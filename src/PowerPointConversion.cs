@@ -149,13 +149,13 @@ public class PowerPointConversion
       if (!nomemoryoptimization)
       {
         // press it further to encourage GC to run
-        long memory = System.GC.GetTotalMemory(false);
+        System.GC.GetTotalMemory(false);
         // Collect, wait for finalizers, collect again: the first pass queues finalizers of runtime
         // callable wrappers, the second reclaims what they released.
         System.GC.Collect();
         System.GC.WaitForPendingFinalizers();
         System.GC.Collect();
-        memory = System.GC.GetTotalMemory(true);
+        System.GC.GetTotalMemory(true);
       }
     }
   }

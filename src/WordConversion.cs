@@ -37,8 +37,8 @@ public class WordConversion
 
         // Object declaration for Word OM automation usage
         Microsoft.Office.Interop.Word.ApplicationClass oWord = null;
-        Microsoft.Office.Interop.Word.Document oDoc = null; ;
-        bool oBackgroundPrintingValue = false;
+        Microsoft.Office.Interop.Word.Document oDoc = null;
+        bool oUpdateFieldsAtPrintValue = false;
         bool oNoMemoryOptimization = false;
 
         if (paramCustom.Contains("NOMEMORYOPTIMIZATION"))
@@ -72,7 +72,7 @@ public class WordConversion
 
         if (oWord.Options.UpdateFieldsWithTrackedChangesAtPrint)
         {
-            oBackgroundPrintingValue = true;
+            oUpdateFieldsAtPrintValue = true;
             oWord.Options.UpdateFieldsWithTrackedChangesAtPrint = false;
         }
 
@@ -121,8 +121,7 @@ public class WordConversion
             if (paramStartPage != 1 || paramEndPage != 999999)
             {
                 object paramIncludeFootnotesAndEndnotes = true;
-                WdStatistic PageCount = WdStatistic.wdStatisticPages;
-                int numPages = oDoc.ComputeStatistics(PageCount, ref paramIncludeFootnotesAndEndnotes);
+                int numPages = oDoc.ComputeStatistics(WdStatistic.wdStatisticPages, ref paramIncludeFootnotesAndEndnotes);
                 // Only the start page is checked against the page count; an end page past the last
                 // page is passed through to the export unchanged.
                 if ((paramExportRange == WdExportRange.wdExportFromTo) && (paramStartPage > numPages))
@@ -182,9 +181,9 @@ public class WordConversion
 
             // This runs before the null check on oWord, so oWord must be non-null here; it holds
             // because a failed start throws before the try block is entered.
-            if (oWord.Options.UpdateFieldsWithTrackedChangesAtPrint != oBackgroundPrintingValue)
+            if (oWord.Options.UpdateFieldsWithTrackedChangesAtPrint != oUpdateFieldsAtPrintValue)
             {
-                oWord.Options.UpdateFieldsWithTrackedChangesAtPrint = oBackgroundPrintingValue;
+                oWord.Options.UpdateFieldsWithTrackedChangesAtPrint = oUpdateFieldsAtPrintValue;
             }
 
             if (oWord != null)
@@ -273,9 +272,9 @@ public class WordConversion
                 // Only the XML wrapper element is stripped; the remaining inner XML is written as
                 // UTF-8 part content.
                 string pkgXmlDataStr = partList.Current.InnerXml.Replace("<pkg:xmlData xmlns:pkg=\"" + pkgNamespace + "\">", "").Replace("</pkg:xmlData>", "");
-                byte[] byts = System.Text.Encoding.UTF8.GetBytes(pkgXmlDataStr);
+                byte[] bytes = System.Text.Encoding.UTF8.GetBytes(pkgXmlDataStr);
 
-                packagePart.GetStream().Write(byts, 0, byts.Length);
+                packagePart.GetStream().Write(bytes, 0, bytes.Length);
             }
 
             package.Flush();
